@@ -1,0 +1,150 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Runtime.CompilerServices;
+using System.Runtime.InteropServices;
+
+namespace Belravel.Live.Client
+{
+    internal class LiveGroup : LiveNode, ILiveGroup
+    {
+        public virtual event EventHandler<LiveGroupEventArgs> ChildCreated
+        {
+            add
+            {
+                lock (this) this.m_childCreated = (EventHandler<LiveGroupEventArgs>)Delegate.Combine(this.m_childCreated, value);
+            }
+            remove
+            {
+                lock (this)
+                {
+                    this.m_childCreated = (EventHandler<LiveGroupEventArgs>)Delegate.Remove(this.m_childCreated, value);
+                    if (this.m_childCreated == null)
+                    {
+                        Module1.ThrowForResult(Module1.liveClientUnwatchGroup(this.Handle, 1));
+                    }
+                }
+            }
+        }
+
+        [SpecialName]
+        public virtual void raise_ChildCreated(object sender, LiveGroupEventArgs e)
+        {
+            EventHandler<LiveGroupEventArgs> handler = null;
+            handler = this.m_childCreated;
+            if (handler != null)
+            {
+                handler(sender, e);
+            }
+        }
+
+        public virtual event EventHandler<LiveGroupEventArgs> ChildDestroyed
+        {
+            add
+            {
+                lock (this) this.m_childDestroyed = (EventHandler<LiveGroupEventArgs>)Delegate.Combine(this.m_childDestroyed, value);
+            }
+            remove
+            {
+                lock (this) this.m_childDestroyed = (EventHandler<LiveGroupEventArgs>)Delegate.Remove(this.m_childDestroyed, value);
+            }
+        }
+
+        [SpecialName]
+        public virtual void raise_ChildDestroyed(object sender, LiveGroupEventArgs e)
+        {
+            EventHandler<LiveGroupEventArgs> handler = null;
+            handler = this.m_childDestroyed;
+            if (handler != null)
+            {
+                handler(sender, e);
+            }
+        }
+
+        public virtual unsafe ReadOnlyCollection<ILiveNode> GetChildren()
+        {
+            using (Enumerator enumerator = new Enumerator())
+            {
+                return new ReadOnlyCollection<ILiveNode>(enumerator.Enumerate(this));
+            }
+        }
+
+        public override bool IsValid
+        {
+            [return: MarshalAs(UnmanagedType.U1)]
+            get
+            {
+                return this.m_watchDelegateHandle.IsAllocated;
+            }
+        }
+
+        internal unsafe LiveGroup(uint handle, LiveConnection owner, string name)
+        : base(handle, owner, name)
+        {
+            this.m_watchDelegate = new LiveGroup.WatchDelegate(this.WatchCallback);
+            GCHandle watchDelegateHandle = GCHandle.Alloc(this.m_watchDelegate);
+            this.m_watchDelegateHandle = watchDelegateHandle;
+        }
+
+        private unsafe void RunFinalizer()
+        {
+            this.Cleanup();
+        }
+
+        internal override void Cleanup()
+        {
+            this.m_childCreated = null;
+            this.m_childDestroyed = null;
+            this.m_watchDelegate = null;
+            if (this.m_watchDelegateHandle.IsAllocated)
+            {
+                this.m_watchDelegateHandle.Free();
+            }
+            GC.SuppressFinalize(this);
+        }
+
+        private unsafe void WatchCallback(LiveClientWatchGroupArgs* args)
+        {
+            LiveNode liveNode;
+            LiveConnection liveConnection = null;
+            LiveGroupEventArgs liveGroupEventArgs, liveGroupEventArgs2;
+            LiveNode childNode = null;
+            liveGroupEventArgs2 = null;
+            liveNode = null;
+            liveGroupEventArgs = null;
+            liveConnection = (LiveConnection)this.Connection;
+            if (args->action == LiveAction.Create)
+            {
+                childNode = liveConnection.LookupOrCreateNode((uint)args->childHandle, (uint)args->childType);
+                liveGroupEventArgs2 = new LiveGroupEventArgs(childNode);
+                this.raise_ChildCreated(this, liveGroupEventArgs2);
+            }
+            else
+            {
+                liveNode = liveConnection.LookupOrCreateNode((uint)args->childHandle, (uint)args->childType);
+                liveGroupEventArgs = new LiveGroupEventArgs(liveNode);
+                this.raise_ChildDestroyed(this, liveGroupEventArgs);
+                liveConnection.RemoveNodeFromNodeMap(liveNode);
+                liveNode.Cleanup();
+            }
+        }
+
+        protected virtual unsafe void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
+        {
+            if (!disposing)
+            {
+                this.RunFinalizer();
+            }
+        }
+
+        private unsafe delegate void WatchDelegate(LiveClientWatchGroupArgs* args);
+
+        private unsafe LiveGroup.WatchDelegate m_watchDelegate;
+
+        private GCHandle m_watchDelegateHandle;
+
+        private EventHandler<LiveGroupEventArgs> m_childCreated;
+
+        private EventHandler<LiveGroupEventArgs> m_childDestroyed;
+    }
+}

@@ -1,0 +1,83 @@
+/*
+ * Serves a typed item's fields both as a read-only list in type order and by name, through a
+ * dictionary built once in the constructor.
+ */
+using System.Collections.Generic;
+
+namespace Belravel.Live.Client.Typed
+{
+	public class LiveTypedItemFieldCollection : System.Collections.ObjectModel.ReadOnlyCollection<ILiveTypedItemField>, ILiveTypedItemFieldCollection
+	{
+		private Dictionary<string, ILiveTypedItemField> m_fieldsByName;
+
+		#region ILiveTypedItemFieldDictionary
+
+		/// <summary>
+		/// Finds a <code>LiveTypedItemField</code> by its name.
+		/// For instance, a <code>LiveTypedItem</code> containing the contents of a
+		/// simple C++ struct such as:
+		/// <example>
+		/// <code>
+		/// struct PlayerStatus
+		/// {
+		/// 	u16		m_power;
+		/// 	u16		m_energy;
+		/// 	u32		m_funds;
+		/// };
+		/// </code>
+		/// </example>
+		/// will contain 3 <code>LiveTypedItemField</code>s which can then be retrived
+		/// by simple calls to this this property like this:
+		/// <example>
+		/// <code>
+		/// LiveTypedItem playerStatusTypedItem = (LiveTypedItem)LiveViewer.Decorate(typeof(LiveTypedItem), liveItem);
+		/// LiveTypedItemField powerField = playerStatusTypedItem.Fields[ "m_power" ];
+		/// LiveTypedItemField energyField = playerStatusTypedItem.Fields[ "m_energy" ];
+		/// LiveTypedItemField fundsField = playerStatusTypedItem.Fields[ "m_funds" ];
+		/// </code>
+		/// </example>
+		/// </summary>
+		/// <param name="fieldName">
+		/// The exact case sensitive name of the LiveTypedItemField
+		/// </param>
+		/// <returns>
+		/// A <code>LiveTypedItemField</code> refering to the C++ struct field.
+		/// </returns>
+		/// <seealso cref="Belravel.Live.Client.Typed.LiveTypedItemFieldCollection" />
+		public virtual ILiveTypedItemField this [string fieldName]
+		{
+			get
+			{
+				ILiveTypedItemField res;
+				ILiveTypedItemField field = null;
+				// Lookup is exact and case-sensitive; an unknown name throws, and the message
+				// names the parent item taken from the first field.
+				if (!m_fieldsByName.TryGetValue (fieldName, out field))
+				{
+					throw new LiveTypedException (string.Format ("LiveTypedItem \"{0}\" doesn't have a field named \"{1}\".",
+						this[0].ParentItem.Name,
+						fieldName));
+				}
+				res = field;
+				return res;
+			}
+		}
+
+		#endregion
+
+		#region Construct
+
+		internal LiveTypedItemFieldCollection (IList<ILiveTypedItemField> itemFields)
+			: base (itemFields)
+		{
+			m_fieldsByName = new Dictionary<string, ILiveTypedItemField> ();
+			foreach (ILiveTypedItemField itemField in itemFields)
+			{
+				// Two fields with the same name make Add throw ArgumentException, so construction
+				// fails rather than one field hiding the other.
+				m_fieldsByName.Add (itemField.TypeField.Name, itemField);
+			}
+		}
+		#endregion
+	}
+}

@@ -1,0 +1,67 @@
+using System;
+
+namespace Belravel.Live.Client
+{
+    internal class VitaTarget : IVitaTarget
+    {
+        public virtual string Name
+        {
+            get { return this.m_name; }
+            set { this.m_name = value; }
+        }
+
+        [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
+        public override bool Equals(object rhs)
+        {
+            VitaTarget vitaTarget;
+            vitaTarget = rhs as VitaTarget;
+            int num;
+            if (!object.ReferenceEquals(vitaTarget, null) && this.m_name == vitaTarget.m_name)
+            {
+                num = 1;
+            }
+            else
+            {
+                num = 0;
+            }
+            return num != 0;
+        }
+
+        public override int GetHashCode()
+        {
+            return this.m_name.GetHashCode();
+        }
+
+        public override string ToString()
+        {
+            return this.m_name;
+        }
+
+        [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
+        public static bool operator ==(VitaTarget lhs, VitaTarget rhs)
+        {
+            if (object.ReferenceEquals(lhs, null))
+            {
+                return object.ReferenceEquals(rhs, null);
+            }
+            return lhs.Equals(rhs);
+        }
+
+        [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
+        public static bool operator !=(VitaTarget lhs, VitaTarget rhs)
+        {
+            int num;
+            if (!(lhs == rhs))
+            {
+                num = 1;
+            }
+            else
+            {
+                num = 0;
+            }
+            return num != 0;
+        }
+
+        private string m_name;
+    }
+}

@@ -1,0 +1,9 @@
+namespace Belravel.Live.Client
+{
+	internal class VitaTargetManager : IVitaTargetManager
+	{
+		public VitaTargetManager()
+		{
+		}
+	}
+}

@@ -1,0 +1,23 @@
+using System.Runtime.CompilerServices;
+using Microsoft.VisualC;
+
+namespace NativeStd
+{
+    internal struct NativeAssignable
+    {
+        [SpecialName]
+        public static unsafe void CopyValue(NativeAssignable* destination, NativeAssignable* source)
+        {
+            Module1.st(destination, source);
+        }
+    }
+
+    internal struct NativeCopyTarget
+    {
+        [SpecialName]
+        public static unsafe void MoveValue(NativeCopyTarget* destination, NativeCopyTarget* source)
+        {
+            Module1.oh(destination, source);
+        }
+    }
+}
