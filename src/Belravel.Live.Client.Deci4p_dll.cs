@@ -1,10 +1,12 @@
 #define DEBUG
 
 internal class Module1 {
+    [System.Runtime.InteropServices.DllImport("LiveClient")]
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged | System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     public static extern unsafe int liveClientGetTypeField(uint p0, uint p1, uint* p2);
 
+    [System.Runtime.InteropServices.DllImport("LiveClient")]
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged | System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     public static extern unsafe int liveClientGetTypeFieldCount(uint p0, uint* p1);
@@ -14,6 +16,7 @@ internal class Module1 {
     [System.Security.SuppressUnmanagedCodeSecurity]
     public static extern unsafe void* @new(uint p0);
 
+    [System.Runtime.InteropServices.DllImport("LiveClient")]
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged | System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     public static extern unsafe int liveClientGetTypeNameLength(uint p0, uint* p1);
@@ -23,14 +26,17 @@ internal class Module1 {
     [System.Security.SuppressUnmanagedCodeSecurity]
     public static extern unsafe void delete(void* p0);
 
+    [System.Runtime.InteropServices.DllImport("LiveClient")]
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged | System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     public static extern unsafe int liveClientGetTypeName(uint p0, sbyte* p1, uint p2, uint* p3);
 
+    [System.Runtime.InteropServices.DllImport("LiveClient")]
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged | System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     public static extern unsafe int liveClientGetTypeSize(uint p0, uint* p1);
 
+    [System.Runtime.InteropServices.DllImport("LiveClient")]
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged | System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     public static extern int liveClientUnwatchTypedItem(uint p0);
@@ -39,6 +45,7 @@ internal class Module1 {
     [System.Security.SuppressUnmanagedCodeSecurity]
     public static extern unsafe int liveClientGetUInt64ItemBounds(uint p0, ulong* p1, ulong* p2);
 
+    [System.Runtime.InteropServices.DllImport("LiveClient")]
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged | System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     public static extern unsafe int liveClientReceiveTypedItem(uint p0, void* p1);
@@ -55,6 +62,7 @@ internal class Module1 {
     [System.Security.SuppressUnmanagedCodeSecurity]
     public static extern unsafe int liveClientGetUInt8ItemBounds(uint p0, byte* p1, byte* p2);
 
+    [System.Runtime.InteropServices.DllImport("LiveClient")]
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged | System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     public static extern int liveClientTypedInitialize();
@@ -63,6 +71,7 @@ internal class Module1 {
     [System.Security.SuppressUnmanagedCodeSecurity]
     public static extern unsafe int liveClientGetUInt16ItemBounds(uint p0, ushort* p1, ushort* p2);
 
+    [System.Runtime.InteropServices.DllImport("LiveClient")]
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged | System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     public static extern unsafe int liveClientGetItemType(uint p0, uint* p1);
@@ -83,6 +92,7 @@ internal class Module1 {
     [System.Security.SuppressUnmanagedCodeSecurity]
     public static extern unsafe int liveClientGetInt8ItemBounds(uint p0, sbyte* p1, sbyte* p2);
 
+    [System.Runtime.InteropServices.DllImport("LiveClient")]
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged | System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     public static extern unsafe int liveClientSendTypedItem(uint p0, void* p1, uint p2);
@@ -96,38 +106,47 @@ internal class Module1 {
     [System.Security.SuppressUnmanagedCodeSecurity]
     public static extern unsafe void* memcpy(void* p0, void* p1, uint p2);
 
+    [System.Runtime.InteropServices.DllImport("LiveClient")]
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged | System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     public static extern unsafe int liveClientSendTypedItemField(uint p0, uint p1, void* p2, uint p3);
 
+    [System.Runtime.InteropServices.DllImport("LiveClient")]
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged | System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     public static extern unsafe int liveClientReceiveTypedItemField(uint p0, uint p1, void* p2);
 
+    [System.Runtime.InteropServices.DllImport("LiveClient")]
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged | System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     public static extern unsafe int liveClientReceiveTypedItemArrayField(uint p0, uint p1, uint p2, uint p3, void* p4);
 
+    [System.Runtime.InteropServices.DllImport("LiveClient")]
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged | System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     public static extern unsafe int liveClientSendTypedItemArrayField(uint p0, uint p1, uint p2, uint p3, void* p4, uint p5);
 
+    [System.Runtime.InteropServices.DllImport("LiveClient")]
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged | System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     public static extern unsafe int liveClientGetFieldArrayCount(uint p0, uint* p1);
 
+    [System.Runtime.InteropServices.DllImport("LiveClient")]
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged | System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     public static extern unsafe int liveClientGetFieldName(uint p0, sbyte* p1, uint p2, uint* p3);
 
+    [System.Runtime.InteropServices.DllImport("LiveClient")]
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged | System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     public static extern unsafe int liveClientGetFieldPrimitive(uint p0, uint* p1);
 
+    [System.Runtime.InteropServices.DllImport("LiveClient")]
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged | System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     public static extern unsafe int liveClientGetFieldNameLength(uint p0, uint* p1);
 
+    [System.Runtime.InteropServices.DllImport("LiveClient")]
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged | System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     public static extern unsafe int liveClientGetConnectionInfo(uint p0, LiveConnectionInfo* p1);
@@ -136,6 +155,7 @@ internal class Module1 {
     [System.Security.SuppressUnmanagedCodeSecurity]
     public static extern unsafe int liveClientIsConnected(uint p0, uint* p1);
 
+    [System.Runtime.InteropServices.DllImport("LiveClient")]
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged | System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     public static extern unsafe int liveClientConnect(LiveClientConnectionConfig* p0, uint* p1);
@@ -144,14 +164,17 @@ internal class Module1 {
     [System.Security.SuppressUnmanagedCodeSecurity]
     public static extern unsafe int liveClientFindNodeAbsolute(uint p0, sbyte* p1, uint* p2, uint* p3);
 
+    [System.Runtime.InteropServices.DllImport("LiveClient")]
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged | System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     public static extern unsafe int liveClientGetNodeName(uint p0, sbyte* p1, uint p2, uint* p3);
 
+    [System.Runtime.InteropServices.DllImport("LiveClient")]
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged | System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     public static extern int liveClientInitialize();
 
+    [System.Runtime.InteropServices.DllImport("LiveClient")]
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged | System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     public static extern unsafe int liveClientGetRootGroup(uint p0, uint* p1);
@@ -165,6 +188,7 @@ internal class Module1 {
     [System.Security.SuppressUnmanagedCodeSecurity]
     public static extern int wwsLiveUtilInitializeNetwork();
 
+    [System.Runtime.InteropServices.DllImport("LiveClient")]
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged | System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     public static extern int liveClientDisconnect(uint p0);
@@ -183,10 +207,12 @@ internal class Module1 {
     [System.Security.SuppressUnmanagedCodeSecurity]
     public static extern unsafe void free(void* p0);
 
+    [System.Runtime.InteropServices.DllImport("LiveClient")]
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged | System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     public static extern int liveClientUpdate(uint p0);
 
+    [System.Runtime.InteropServices.DllImport("LiveClient")]
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged | System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     public static extern int liveClientUnwatchGroup(uint p0, uint p1);
@@ -195,14 +221,17 @@ internal class Module1 {
     [System.Security.SuppressUnmanagedCodeSecurity]
     public static extern unsafe int liveClientGetItemMetadata(uint p0, void* p1, uint p2, uint* p3);
 
+    [System.Runtime.InteropServices.DllImport("LiveClient")]
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged | System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     public static extern int liveClientUnwatchItem(uint p0, uint p1);
 
+    [System.Runtime.InteropServices.DllImport("LiveClient")]
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged | System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     public static extern unsafe int liveClientSendData(uint p0, uint p1, void* p2, uint p3, uint p4);
 
+    [System.Runtime.InteropServices.DllImport("LiveClient")]
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged | System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     public static extern unsafe int liveClientReceiveData(uint p0, uint p1, void* p2, uint p3);
@@ -223,6 +252,43 @@ internal class Module1 {
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     public static extern void Sleep(uint p0);
+
+    [System.Runtime.InteropServices.DllImport("LiveClient")]
+    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged | System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
+    [System.Security.SuppressUnmanagedCodeSecurity]
+    public static extern unsafe int liveClientSetErrorCallback(System.Delegate p0, void* p1);
+
+    [System.Runtime.InteropServices.DllImport("LiveClient")]
+    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged | System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
+    [System.Security.SuppressUnmanagedCodeSecurity]
+    public static extern int liveClientEnumerate(uint p0, System.Delegate p1);
+
+    [System.Runtime.InteropServices.DllImport("LiveClient")]
+    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged | System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
+    [System.Security.SuppressUnmanagedCodeSecurity]
+    public static extern int liveClientWatchGroup(uint p0, uint p1, System.Delegate p2);
+
+    [System.Runtime.InteropServices.DllImport("LiveClient")]
+    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged | System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
+    [System.Security.SuppressUnmanagedCodeSecurity]
+    public static extern int liveClientWatchItem(uint p0, uint p1, System.Delegate p2);
+
+    [System.Runtime.InteropServices.DllImport("LiveClient")]
+    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged | System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
+    [System.Security.SuppressUnmanagedCodeSecurity]
+    public static extern int liveClientWatchTypedItem(uint p0, System.Delegate p1);
+
+    internal static unsafe void st(NativeStd.NativeAssignable* p0, NativeStd.NativeAssignable* p1) {
+        *p0 = *p1;
+    }
+
+    internal static unsafe void oh(NativeStd.NativeCopyTarget* p0, NativeStd.NativeCopyTarget* p1) {
+        *p0 = *p1;
+    }
+
+    internal static unsafe void so(void* p0) {
+        free(p0);
+    }
 
     internal static unsafe void StoreErrorMessage(int result, sbyte* entryPoint, sbyte* message) {
         Belravel.Live.Client.Typed.LiveTypedException.s_errorMsg = new string(message);

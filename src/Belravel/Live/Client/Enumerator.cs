@@ -77,6 +77,16 @@ namespace Belravel.Live.Client {
 			GC.SuppressFinalize(this);
 		}
 
+		/// <summary>
+		///	Enumerate the children of a group.
+		///</summary>
+		public IList<ILiveNode> Enumerate(LiveGroup group) {
+			m_connection = group.Connection;
+			m_list = new List<ILiveNode>();
+			Module1.ThrowForResult(Module1.liveClientEnumerate(group.Handle, m_delegate));
+			return m_list;
+		}
+
 		private unsafe uint EnumerateCallback(LiveClientEnumerateArgs* args) {
 			LiveNode node = null;
 			LiveConnection liveConnection = null;

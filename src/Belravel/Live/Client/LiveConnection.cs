@@ -281,7 +281,7 @@ namespace Belravel.Live.Client {
 			// ignore size.
 			if (!m_nodeMap.TryGetValue(handle, out result)) {
 				// get node name
-				Module1.liveClientGetNodeName(handle, m_nameBuffer, m_nameBufferLength, 0);
+				Module1.liveClientGetNodeName(handle, m_nameBuffer, m_nameBufferLength, null);
 				name = new String(m_nameBuffer);
 
 				// wasn't in our node map, so make a new one

@@ -12,7 +12,14 @@ namespace Belravel.Live.Client
         {
             add
             {
-                lock (this) this.m_childCreated = (EventHandler<LiveGroupEventArgs>)Delegate.Combine(this.m_childCreated, value);
+                lock (this)
+                {
+                    if (this.m_childCreated == null)
+                    {
+                        Module1.ThrowForResult(Module1.liveClientWatchGroup(this.Handle, 1, this.m_watchDelegate));
+                    }
+                    this.m_childCreated = (EventHandler<LiveGroupEventArgs>)Delegate.Combine(this.m_childCreated, value);
+                }
             }
             remove
             {
@@ -42,7 +49,14 @@ namespace Belravel.Live.Client
         {
             add
             {
-                lock (this) this.m_childDestroyed = (EventHandler<LiveGroupEventArgs>)Delegate.Combine(this.m_childDestroyed, value);
+                lock (this)
+                {
+                    if (this.m_childDestroyed == null)
+                    {
+                        Module1.ThrowForResult(Module1.liveClientWatchGroup(this.Handle, 1, this.m_watchDelegate));
+                    }
+                    this.m_childDestroyed = (EventHandler<LiveGroupEventArgs>)Delegate.Combine(this.m_childDestroyed, value);
+                }
             }
             remove
             {

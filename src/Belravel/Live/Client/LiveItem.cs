@@ -39,7 +39,7 @@ namespace Belravel.Live.Client
 
                     if (m_itemDirtied == null)
                     {
-                        NativeMethods.ThrowForResult(NativeMethods.liveClientUnwatchItem(Handle, LIVECLIENT_WATCHITEM_FLAG_DATA));
+                        Module1.ThrowForResult(Module1.liveClientUnwatchItem(Handle, LIVECLIENT_WATCHITEM_FLAG_DATA));
                     }
                 }
             }
@@ -68,7 +68,7 @@ namespace Belravel.Live.Client
 
                     if (m_itemDirtiedWithData == null)
                     {
-                        NativeMethods.ThrowForResult(NativeMethods.liveClientUnwatchItem(Handle, LIVECLIENT_WATCHITEM_FLAG_COPYBUFFER));
+                        Module1.ThrowForResult(Module1.liveClientUnwatchItem(Handle, LIVECLIENT_WATCHITEM_FLAG_COPYBUFFER));
                     }
                 }
             }

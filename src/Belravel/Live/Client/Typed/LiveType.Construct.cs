@@ -1,0 +1,43 @@
+using System;
+using System.Collections.Generic;
+
+namespace Belravel.Live.Client.Typed
+{
+    partial class LiveType
+    {
+        /// <summary>
+        /// Read the type's name and size from the native client.
+        /// </summary>
+        internal unsafe LiveType(UInt32 handle)
+        {
+            UInt32 length, size;
+            m_handle = handle;
+            Module1.ThrowForResult(Module1.liveClientGetTypeNameLength(handle, &length));
+            sbyte* name = stackalloc sbyte[(int)length + 1];
+            Module1.ThrowForResult(Module1.liveClientGetTypeName(handle, name, length + 1, null));
+            m_name = new String(name);
+            Module1.ThrowForResult(Module1.liveClientGetTypeSize(handle, &size));
+            m_size = (int)size;
+        }
+    }
+
+    partial class LiveCompositeType
+    {
+        /// <summary>
+        /// Read the type and its fields, in order, from the native client.
+        /// </summary>
+        internal unsafe LiveCompositeType(UInt32 handle)
+            : base(handle)
+        {
+            UInt32 count, field;
+            Module1.ThrowForResult(Module1.liveClientGetTypeFieldCount(handle, &count));
+            List<LiveTypeField> fields = new List<LiveTypeField>((int)count);
+            for (UInt32 i = 0; i < count; ++i)
+            {
+                Module1.ThrowForResult(Module1.liveClientGetTypeField(handle, i, &field));
+                fields.Add(new LiveTypeField(field));
+            }
+            m_fields = fields.AsReadOnly();
+        }
+    }
+}
