@@ -23,13 +23,7 @@ namespace Belravel.Live.Client.Tests
 		public LiveTarget (params string[] tree)
 		{
 			File.WriteAllLines (m_treeFile, tree);
-			string directory = AppDomain.CurrentDomain.BaseDirectory;
-			while (!File.Exists (Path.Combine (directory, "stubs", "livetarget")))
-			{
-				directory = Path.GetDirectoryName (directory);
-			}
-			Root = directory;
-			m_process = Process.Start (new ProcessStartInfo (Path.Combine (directory, "stubs", "livetarget"), "0 " + m_treeFile)
+			m_process = Process.Start (new ProcessStartInfo (Path.Combine (Root, "stubs", "livetarget"), "0 " + m_treeFile)
 			{
 				UseShellExecute = false,
 				RedirectStandardInput = true,
@@ -47,7 +41,18 @@ namespace Belravel.Live.Client.Tests
 		}
 
 		/// <summary>The checkout's top folder.</summary>
-		public string Root { get; }
+		public static string Root
+		{
+			get
+			{
+				string directory = AppDomain.CurrentDomain.BaseDirectory;
+				while (!File.Exists (Path.Combine (directory, "stubs", "livetarget")))
+				{
+					directory = Path.GetDirectoryName (directory);
+				}
+				return directory;
+			}
+		}
 
 		public int Port { get; }
 
