@@ -54,7 +54,7 @@ static void sendTo(int client, const char *line)
 	while (s_clients[client].fd >= 0 && length) {
 		ssize_t n = send(s_clients[client].fd, p, length, MSG_NOSIGNAL);
 		if (n <= 0) {
-			printf("client %d gone\n", client);
+			printf("client %d disconnected\n", client);
 			close(s_clients[client].fd);
 			s_clients[client].fd = -1;
 		} else {
@@ -382,8 +382,11 @@ int main(int argc, char **argv)
 			int fd = accept(listener, NULL, NULL);
 			for (c = 0; c < MAX_CLIENTS && s_clients[c].fd >= 0; c++)
 				;
-			if (c < MAX_CLIENTS)
+			if (c < MAX_CLIENTS) {
 				s_clients[c].fd = fd;
+				s_clients[c].ready = 0;
+				s_clients[c].length = 0;
+			}
 			else if (fd >= 0)
 				close(fd);
 		}

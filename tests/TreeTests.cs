@@ -54,6 +54,7 @@ namespace Belravel.Live.Client.Tests
 				Assert.Equal (1, z.Size);
 				Assert.Same (x, Assert.Single (destroyed));
 				Assert.False (x.IsValid);
+				Assert.Throws<LiveNodeDeletedException> (() => ((ILiveItem)x).Receive ());
 				Assert.Equal (new[] { "y", "z" }, new[] { a.GetChildren ()[0].Name, a.GetChildren ()[1].Name });
 
 				a.ChildCreated -= onCreated;
