@@ -304,7 +304,7 @@ static void handleLine(uint32_t handle, char *line)
 	}
 }
 
-/* Read what the device sent; blocking, or not. Returns what recv returned. */
+/* Read what the device sent; blocking, or not, and again when a signal interrupts it. Returns what recv returned. */
 static ssize_t receive(Connection *connection, int flags)
 {
 	ssize_t n;
@@ -315,7 +315,9 @@ static ssize_t receive(Connection *connection, int flags)
 		connection->in = in;
 		connection->capacity = connection->capacity * 2 + 4096;
 	}
-	n = recv(connection->fd, connection->in + connection->length, connection->capacity - connection->length - 1, flags);
+	do
+		n = recv(connection->fd, connection->in + connection->length, connection->capacity - connection->length - 1, flags);
+	while (n < 0 && errno == EINTR);
 	if (n > 0)
 		connection->length += (size_t)n;
 	return n;

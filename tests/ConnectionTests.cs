@@ -1,5 +1,9 @@
+using System;
+using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Text;
+using System.Threading;
 using Xunit;
 
 namespace Belravel.Live.Client.Tests
@@ -37,6 +41,50 @@ namespace Belravel.Live.Client.Tests
 			LiveCouldNotConnectException e = Assert.Throws<LiveCouldNotConnectException> (
 				() => LiveClient.CreateConnection ().Connect ("127.0.0.1", port, "nobody"));
 			Assert.Equal ("could not connect to 127.0.0.1:" + port + ": Connection refused", e.Message);
+		}
+
+		[Fact]
+		public void ConnectsWhileGarbageIsCollectedDuringTheWaitForTheTree ()
+		{
+			TcpListener listener = new TcpListener (IPAddress.Loopback, 0);
+			listener.Start ();
+			Thread device = new Thread (() =>
+			{
+				using (TcpClient client = listener.AcceptTcpClient ())
+				using (StreamReader reader = new StreamReader (client.GetStream ()))
+				{
+					reader.ReadLine ();
+					Thread.Sleep (1000);
+					byte[] ready = Encoding.ASCII.GetBytes ("ready\n");
+					client.GetStream ().Write (ready, 0, ready.Length);
+					reader.ReadLine ();
+				}
+			});
+			bool connecting = true;
+			Thread collector = new Thread (() =>
+			{
+				while (connecting)
+				{
+					GC.KeepAlive (new byte[100000]);
+					GC.Collect ();
+				}
+			});
+			device.Start ();
+			collector.Start ();
+			try
+			{
+				ILiveConnection connection = LiveClient.CreateConnection ();
+				connection.Connect ("127.0.0.1", ((IPEndPoint)listener.LocalEndpoint).Port, "collecting");
+				Assert.True (connection.IsConnected);
+				connection.Disconnect ();
+			}
+			finally
+			{
+				connecting = false;
+				collector.Join ();
+				device.Join ();
+				listener.Stop ();
+			}
 		}
 
 		[Fact]
