@@ -26,6 +26,8 @@ namespace Belravel.Live.Client.Tests
 				Assert.Equal (new[] { "m_power", "m_energy", "m_funds" }, new[] { properties[0].Name, properties[1].Name, properties[2].Name });
 				Assert.Equal (typeof (uint), properties["m_funds"].PropertyType);
 				Assert.Equal ("PlayerStatus", properties["m_funds"].Category);
+				Assert.Equal (new[] { "m_power", "m_energy", "m_funds" },
+					converter.GetProperties (new Context (null), status).Cast<PropertyDescriptor> ().Select (property => property.Name));
 				Assert.Equal ((ushort)2, properties["m_energy"].GetValue (status));
 				properties["m_funds"].SetValue (status, 9u);
 				Assert.Equal (new byte[] { 1, 0, 2, 0, 9, 0, 0, 0 }, status.Receive ());
@@ -42,6 +44,8 @@ namespace Belravel.Live.Client.Tests
 				ILiveTypedItem speed = TypedTests.Decorate (connection, 2);
 				properties = converter.GetProperties (new Context (speed), speed);
 				PropertyDescriptor value = Assert.Single (properties.Cast<PropertyDescriptor> ());
+				Assert.Equal ("Value", value.Name);
+				Assert.Equal ("float", value.Category);
 				Assert.Equal (typeof (float), value.PropertyType);
 				value.SetValue (speed, 2.5f);
 				Assert.Equal (2.5f, value.GetValue (speed));
@@ -74,7 +78,7 @@ namespace Belravel.Live.Client.Tests
 					"    m_name = hero",
 					"    m_scores = 10, 20, 30",
 					"  speed (4 bytes, float)",
-					"    float = 1.5",
+					"    Value = 1.5",
 					"world/",
 					"  seed (8 bytes)",
 					""), output.ToString ());

@@ -11,7 +11,7 @@ namespace Belravel.Live.Client.Typed
             /// The property of a primitive typed item: its value.
             /// </summary>
             public PropertyDescriptor(LivePrimitiveType pt)
-                : base(typeof(LiveTypedItem), pt.Name, pt.GetClrType())
+                : base(typeof(LiveTypedItem), "Value", pt.GetClrType())
             {
                 m_pt = pt;
             }

@@ -94,7 +94,7 @@ namespace Belravel.Live.Client.Typed
 
         public override PropertyDescriptorCollection GetProperties(ITypeDescriptorContext context, Object value, Attribute[] attributes)
         {
-            LiveTypedItem listItem = context.Instance as LiveTypedItem;
+            LiveTypedItem listItem = (context.Instance ?? value) as LiveTypedItem;
             if (listItem == null)
                 return null;
 
