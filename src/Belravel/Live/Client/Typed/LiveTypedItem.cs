@@ -106,7 +106,7 @@ namespace Belravel.Live.Client.Typed
 			{
                 fields.Add(new LiveTypedItemField(this, field));
 			}
-			m_fields = new LiveTypedItemFieldCollection (fields);
+			m_fields = new LiveTypedItemFieldCollection (this, fields);
 		}
 		
 		#endregion

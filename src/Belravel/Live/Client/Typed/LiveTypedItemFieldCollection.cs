@@ -9,6 +9,7 @@ namespace Belravel.Live.Client.Typed
 	public class LiveTypedItemFieldCollection : System.Collections.ObjectModel.ReadOnlyCollection<ILiveTypedItemField>, ILiveTypedItemFieldCollection
 	{
 		private Dictionary<string, ILiveTypedItemField> m_fieldsByName;
+		private ILiveTypedItem m_parentItem;
 
 		#region ILiveTypedItemFieldDictionary
 
@@ -51,11 +52,11 @@ namespace Belravel.Live.Client.Typed
 				ILiveTypedItemField res;
 				ILiveTypedItemField field = null;
 				// Lookup is exact and case-sensitive; an unknown name throws, and the message
-				// names the parent item taken from the first field.
+				// names the parent item.
 				if (!m_fieldsByName.TryGetValue (fieldName, out field))
 				{
 					throw new LiveTypedException (string.Format ("LiveTypedItem \"{0}\" doesn't have a field named \"{1}\".",
-						this[0].ParentItem.Name,
+						m_parentItem.Name,
 						fieldName));
 				}
 				res = field;
@@ -67,9 +68,10 @@ namespace Belravel.Live.Client.Typed
 
 		#region Construct
 
-		internal LiveTypedItemFieldCollection (IList<ILiveTypedItemField> itemFields)
+		internal LiveTypedItemFieldCollection (ILiveTypedItem parentItem, IList<ILiveTypedItemField> itemFields)
 			: base (itemFields)
 		{
+			m_parentItem = parentItem;
 			m_fieldsByName = new Dictionary<string, ILiveTypedItemField> ();
 			foreach (ILiveTypedItemField itemField in itemFields)
 			{
