@@ -1,7 +1,7 @@
 /*
  * Stand-in for the native live client library (libLiveClient): the liveClient* functions that
- * Module1 declares and the managed code calls, and the structs laid out as in
- * src/Belravel.Live.Client.Deci4p_structs.cs. It talks to stubs/livetarget, the stand-in for the
+ * NativeMethods declares and the managed code calls, and the structs laid out as in
+ * src/NativeStructs.cs. It talks to stubs/livetarget, the stand-in for the
  * program on the devkit, over a line-based text protocol of their own.
  */
 #ifndef LIVECLIENT_H

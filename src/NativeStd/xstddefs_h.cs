@@ -8,7 +8,7 @@ namespace NativeStd
         [SpecialName]
         public static unsafe void CopyValue(NativeAssignable* destination, NativeAssignable* source)
         {
-            Module1.st(destination, source);
+            NativeMethods.st(destination, source);
         }
     }
 
@@ -17,7 +17,7 @@ namespace NativeStd
         [SpecialName]
         public static unsafe void MoveValue(NativeCopyTarget* destination, NativeCopyTarget* source)
         {
-            Module1.oh(destination, source);
+            NativeMethods.oh(destination, source);
         }
     }
 }

@@ -60,7 +60,7 @@ namespace msclr.interop
         {
             if (this._ptr != null)
             {
-                Module1.so((void*)this._ptr);
+                NativeMethods.so((void*)this._ptr);
             }
         }
 

@@ -83,7 +83,7 @@ namespace Belravel.Live.Client {
 		public IList<ILiveNode> Enumerate(LiveGroup group) {
 			m_connection = group.Connection;
 			m_list = new List<ILiveNode>();
-			Module1.ThrowForResult(Module1.liveClientEnumerate(group.Handle, m_delegate));
+			NativeMethods.ThrowForResult(NativeMethods.liveClientEnumerate(group.Handle, m_delegate));
 			return m_list;
 		}
 

@@ -18,9 +18,9 @@ namespace Belravel.Live.Client {
 			s_connectionMap = new Dictionary<uint, LiveConnection>();
 			s_disconnected = new ConnectionDelegate(ConnectionCallback);
 			s_disconnectedHandle = GCHandle.Alloc(s_disconnected);
-			s_errorCallback = new ErrorDelegate(Module1.StoreLiveErrorMessage);
-			Module1.liveClientSetErrorCallback(s_errorCallback, null);
-			Module1.ThrowForResult(Module1.liveClientInitialize());
+			s_errorCallback = new ErrorDelegate(NativeMethods.StoreLiveErrorMessage);
+			NativeMethods.liveClientSetErrorCallback(s_errorCallback, null);
+			NativeMethods.ThrowForResult(NativeMethods.liveClientInitialize());
 		}
 
 		/// <summary>
@@ -43,7 +43,7 @@ namespace Belravel.Live.Client {
 				config.port = (uint)port;
 				config.description = (sbyte*)nativeDescription;
 				config.disconnectCallback = Marshal.GetFunctionPointerForDelegate(s_disconnected);
-				Module1.ThrowForResult(Module1.liveClientConnect(&config, &connection));
+				NativeMethods.ThrowForResult(NativeMethods.liveClientConnect(&config, &connection));
 			} finally {
 				Marshal.FreeHGlobal(nativeHostname);
 				Marshal.FreeHGlobal(nativeDescription);
@@ -53,11 +53,11 @@ namespace Belravel.Live.Client {
 			s_connectionMap[connection] = this;
 			m_nodeMap = new Dictionary<uint, LiveNode>();
 			m_nameBufferLength = 256;
-			m_nameBuffer = (sbyte*)Module1.malloc(m_nameBufferLength);
+			m_nameBuffer = (sbyte*)NativeMethods.malloc(m_nameBufferLength);
 
-			Module1.ThrowForResult(Module1.liveClientGetConnectionInfo(m_connection, &info));
+			NativeMethods.ThrowForResult(NativeMethods.liveClientGetConnectionInfo(m_connection, &info));
 			m_connectionInfo = new LiveConnectionInfo(&info);
-			Module1.ThrowForResult(Module1.liveClientGetRootGroup(m_connection, &root));
+			NativeMethods.ThrowForResult(NativeMethods.liveClientGetRootGroup(m_connection, &root));
 			m_rootGroup = (LiveGroup)LookupOrCreateNode(root, 0);
 		}
 

@@ -171,7 +171,7 @@ namespace Belravel.Live.Client {
 			// the steps below and is zeroed only after being used as the map key.
 			if (IsConnected) {
 				// Close our native C connection.
-				Module1.liveClientDisconnect(m_connection);
+				NativeMethods.liveClientDisconnect(m_connection);
 
 				// Remove the item from the connection-to-object map.
 				s_connectionMap.Remove(m_connection);
@@ -191,7 +191,7 @@ namespace Belravel.Live.Client {
 				m_nameBufferLength = 0;
 				// The buffer is freed only after node creation can no longer use it. Nulling the
 				// pointer and zeroing the length leave no reference to the freed memory.
-				Module1.free(m_nameBuffer);
+				NativeMethods.free(m_nameBuffer);
 				m_nameBuffer = null;
 			}
 		}
@@ -256,8 +256,8 @@ namespace Belravel.Live.Client {
 				return;
 			}
 
-			int retVal = Module1.liveClientUpdate(m_connection);
-			Module1.ThrowForResult(retVal);
+			int retVal = NativeMethods.liveClientUpdate(m_connection);
+			NativeMethods.ThrowForResult(retVal);
 		}
 
 		/// <summary>
@@ -281,7 +281,7 @@ namespace Belravel.Live.Client {
 			// ignore size.
 			if (!m_nodeMap.TryGetValue(handle, out result)) {
 				// get node name
-				Module1.liveClientGetNodeName(handle, m_nameBuffer, m_nameBufferLength, null);
+				NativeMethods.liveClientGetNodeName(handle, m_nameBuffer, m_nameBufferLength, null);
 				name = new String(m_nameBuffer);
 
 				// wasn't in our node map, so make a new one

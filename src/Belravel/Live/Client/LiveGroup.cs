@@ -16,7 +16,7 @@ namespace Belravel.Live.Client
                 {
                     if (this.m_childCreated == null)
                     {
-                        Module1.ThrowForResult(Module1.liveClientWatchGroup(this.Handle, 1, this.m_watchDelegate));
+                        NativeMethods.ThrowForResult(NativeMethods.liveClientWatchGroup(this.Handle, 1, this.m_watchDelegate));
                     }
                     this.m_childCreated = (EventHandler<LiveGroupEventArgs>)Delegate.Combine(this.m_childCreated, value);
                 }
@@ -28,7 +28,7 @@ namespace Belravel.Live.Client
                     this.m_childCreated = (EventHandler<LiveGroupEventArgs>)Delegate.Remove(this.m_childCreated, value);
                     if (this.m_childCreated == null)
                     {
-                        Module1.ThrowForResult(Module1.liveClientUnwatchGroup(this.Handle, 1));
+                        NativeMethods.ThrowForResult(NativeMethods.liveClientUnwatchGroup(this.Handle, 1));
                     }
                 }
             }
@@ -53,7 +53,7 @@ namespace Belravel.Live.Client
                 {
                     if (this.m_childDestroyed == null)
                     {
-                        Module1.ThrowForResult(Module1.liveClientWatchGroup(this.Handle, 1, this.m_watchDelegate));
+                        NativeMethods.ThrowForResult(NativeMethods.liveClientWatchGroup(this.Handle, 1, this.m_watchDelegate));
                     }
                     this.m_childDestroyed = (EventHandler<LiveGroupEventArgs>)Delegate.Combine(this.m_childDestroyed, value);
                 }

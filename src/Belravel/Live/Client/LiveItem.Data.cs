@@ -13,7 +13,7 @@ namespace Belravel.Live.Client
             {
                 if (m_itemDirtied == null)
                 {
-                    Module1.ThrowForResult(Module1.liveClientWatchItem(Handle, LIVECLIENT_WATCHITEM_FLAG_DATA, m_watchDelegate));
+                    NativeMethods.ThrowForResult(NativeMethods.liveClientWatchItem(Handle, LIVECLIENT_WATCHITEM_FLAG_DATA, m_watchDelegate));
                 }
                 m_itemDirtied += value;
             }
@@ -25,7 +25,7 @@ namespace Belravel.Live.Client
             {
                 if (m_itemDirtiedWithData == null)
                 {
-                    Module1.ThrowForResult(Module1.liveClientWatchItem(Handle, LIVECLIENT_WATCHITEM_FLAG_COPYBUFFER, m_watchDelegate));
+                    NativeMethods.ThrowForResult(NativeMethods.liveClientWatchItem(Handle, LIVECLIENT_WATCHITEM_FLAG_COPYBUFFER, m_watchDelegate));
                 }
                 m_itemDirtiedWithData += value;
             }
@@ -51,7 +51,7 @@ namespace Belravel.Live.Client
             ValidateSendReceiveArgs(serverOffset, buffer, size);
             fixed (byte* data = buffer)
             {
-                Module1.ThrowForResult(Module1.liveClientSendData(Handle, (UInt32)serverOffset, data, (UInt32)size, dirtyOnServer ? 1u : 0u));
+                NativeMethods.ThrowForResult(NativeMethods.liveClientSendData(Handle, (UInt32)serverOffset, data, (UInt32)size, dirtyOnServer ? 1u : 0u));
             }
         }
 
@@ -71,7 +71,7 @@ namespace Belravel.Live.Client
             ValidateSendReceiveArgs(serverOffset, buffer, size);
             fixed (byte* data = buffer)
             {
-                Module1.ThrowForResult(Module1.liveClientReceiveData(Handle, (UInt32)serverOffset, data, (UInt32)size));
+                NativeMethods.ThrowForResult(NativeMethods.liveClientReceiveData(Handle, (UInt32)serverOffset, data, (UInt32)size));
             }
         }
 

@@ -39,7 +39,7 @@ namespace Belravel.Live.Client
 
                     if (m_itemDirtied == null)
                     {
-                        Module1.ThrowForResult(Module1.liveClientUnwatchItem(Handle, LIVECLIENT_WATCHITEM_FLAG_DATA));
+                        NativeMethods.ThrowForResult(NativeMethods.liveClientUnwatchItem(Handle, LIVECLIENT_WATCHITEM_FLAG_DATA));
                     }
                 }
             }
@@ -68,7 +68,7 @@ namespace Belravel.Live.Client
 
                     if (m_itemDirtiedWithData == null)
                     {
-                        Module1.ThrowForResult(Module1.liveClientUnwatchItem(Handle, LIVECLIENT_WATCHITEM_FLAG_COPYBUFFER));
+                        NativeMethods.ThrowForResult(NativeMethods.liveClientUnwatchItem(Handle, LIVECLIENT_WATCHITEM_FLAG_COPYBUFFER));
                     }
                 }
             }

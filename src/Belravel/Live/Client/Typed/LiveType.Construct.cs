@@ -12,11 +12,11 @@ namespace Belravel.Live.Client.Typed
         {
             UInt32 length, size;
             m_handle = handle;
-            Module1.ThrowForResult(Module1.liveClientGetTypeNameLength(handle, &length));
+            NativeMethods.ThrowForResult(NativeMethods.liveClientGetTypeNameLength(handle, &length));
             sbyte* name = stackalloc sbyte[(int)length + 1];
-            Module1.ThrowForResult(Module1.liveClientGetTypeName(handle, name, length + 1, null));
+            NativeMethods.ThrowForResult(NativeMethods.liveClientGetTypeName(handle, name, length + 1, null));
             m_name = new String(name);
-            Module1.ThrowForResult(Module1.liveClientGetTypeSize(handle, &size));
+            NativeMethods.ThrowForResult(NativeMethods.liveClientGetTypeSize(handle, &size));
             m_size = (int)size;
         }
     }
@@ -30,11 +30,11 @@ namespace Belravel.Live.Client.Typed
             : base(handle)
         {
             UInt32 count, field;
-            Module1.ThrowForResult(Module1.liveClientGetTypeFieldCount(handle, &count));
+            NativeMethods.ThrowForResult(NativeMethods.liveClientGetTypeFieldCount(handle, &count));
             List<LiveTypeField> fields = new List<LiveTypeField>((int)count);
             for (UInt32 i = 0; i < count; ++i)
             {
-                Module1.ThrowForResult(Module1.liveClientGetTypeField(handle, i, &field));
+                NativeMethods.ThrowForResult(NativeMethods.liveClientGetTypeField(handle, i, &field));
                 fields.Add(new LiveTypeField(field));
             }
             m_fields = fields.AsReadOnly();

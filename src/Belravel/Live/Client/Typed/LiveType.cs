@@ -70,13 +70,13 @@ namespace Belravel.Live.Client.Typed
         {
             UInt32 length, primitive, arrayCount;
             m_handle = handle;
-            Module1.ThrowForResult(Module1.liveClientGetFieldNameLength(handle, &length));
+            NativeMethods.ThrowForResult(NativeMethods.liveClientGetFieldNameLength(handle, &length));
             sbyte* name = stackalloc sbyte[(int)length + 1];
-            Module1.ThrowForResult(Module1.liveClientGetFieldName(handle, name, length + 1, null));
+            NativeMethods.ThrowForResult(NativeMethods.liveClientGetFieldName(handle, name, length + 1, null));
             m_name = new String(name);
-            Module1.ThrowForResult(Module1.liveClientGetFieldPrimitive(handle, &primitive));
+            NativeMethods.ThrowForResult(NativeMethods.liveClientGetFieldPrimitive(handle, &primitive));
             m_primitive = (LivePrimitiveType)LiveTypedItem.GetTypeFromHandle(primitive);
-            Module1.ThrowForResult(Module1.liveClientGetFieldArrayCount(handle, &arrayCount));
+            NativeMethods.ThrowForResult(NativeMethods.liveClientGetFieldArrayCount(handle, &arrayCount));
             m_arrayCount = (int)arrayCount;
         }
     }

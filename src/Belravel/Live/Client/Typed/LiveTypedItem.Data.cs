@@ -19,11 +19,11 @@ namespace Belravel.Live.Client.Typed
 			uint typeHandle;
 			if (!s_initialized)
 			{
-				Module1.ThrowForResult (Module1.liveClientTypedInitialize ());
+				NativeMethods.ThrowForResult (NativeMethods.liveClientTypedInitialize ());
 				s_initialized = true;
 			}
 
-			Module1.ThrowForResult (Module1.liveClientGetItemType (((LiveNode)decoratee).Handle, &typeHandle));
+			NativeMethods.ThrowForResult (NativeMethods.liveClientGetItemType (((LiveNode)decoratee).Handle, &typeHandle));
 			if (typeHandle == 0)
 			{
 				throw new LiveTypedException (string.Format ("Item \"{0}\" has no type.", decoratee.Name));
@@ -158,7 +158,7 @@ namespace Belravel.Live.Client.Typed
 			byte[] data = new byte[Math.Max (length, m_liveType.Size)];
 			fixed (byte* p = data)
 			{
-				Module1.ThrowForResult (Module1.liveClientReceiveTypedItem (Handle, p));
+				NativeMethods.ThrowForResult (NativeMethods.liveClientReceiveTypedItem (Handle, p));
 			}
 			return data;
 		}
@@ -167,7 +167,7 @@ namespace Belravel.Live.Client.Typed
 		{
 			fixed (byte* p = data)
 			{
-				Module1.ThrowForResult (Module1.liveClientSendTypedItem (Handle, p, dirtyOnServer ? 1u : 0u));
+				NativeMethods.ThrowForResult (NativeMethods.liveClientSendTypedItem (Handle, p, dirtyOnServer ? 1u : 0u));
 			}
 		}
 

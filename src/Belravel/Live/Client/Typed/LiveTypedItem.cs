@@ -247,7 +247,7 @@ namespace Belravel.Live.Client.Typed
 					// requested again for each new subscriber.
 					if (m_typedItemDirtiedWithData != null)
 					{
-						Module1.liveClientWatchTypedItem (Handle, m_watchDelegate);
+						NativeMethods.liveClientWatchTypedItem (Handle, m_watchDelegate);
 					}
 				}
 			}
@@ -260,7 +260,7 @@ namespace Belravel.Live.Client.Typed
 					// through ThrowForResult.
 					if (m_typedItemDirtiedWithData == null)
 					{
-						Module1.ThrowForResult (Module1.liveClientUnwatchTypedItem (Handle));
+						NativeMethods.ThrowForResult (NativeMethods.liveClientUnwatchTypedItem (Handle));
 					}
 				}
 			}

@@ -1,6 +1,6 @@
 #define DEBUG
 
-internal class Module1 {
+internal class NativeMethods {
     [System.Runtime.InteropServices.DllImport("LiveClient")]
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged | System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
     [System.Security.SuppressUnmanagedCodeSecurity]
