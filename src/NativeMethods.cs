@@ -278,16 +278,16 @@ internal class NativeMethods {
     [System.Security.SuppressUnmanagedCodeSecurity]
     public static extern int liveClientWatchTypedItem(uint p0, System.Delegate p1);
 
-    internal static unsafe void st(NativeStd.NativeAssignable* p0, NativeStd.NativeAssignable* p1) {
-        *p0 = *p1;
+    internal static unsafe void CopyValue(NativeStd.NativeAssignable* destination, NativeStd.NativeAssignable* source) {
+        *destination = *source;
     }
 
-    internal static unsafe void oh(NativeStd.NativeCopyTarget* p0, NativeStd.NativeCopyTarget* p1) {
-        *p0 = *p1;
+    internal static unsafe void MoveValue(NativeStd.NativeCopyTarget* destination, NativeStd.NativeCopyTarget* source) {
+        *destination = *source;
     }
 
-    internal static unsafe void so(void* p0) {
-        free(p0);
+    internal static unsafe void FreeBuffer(void* buffer) {
+        free(buffer);
     }
 
     internal static unsafe void StoreErrorMessage(int result, sbyte* entryPoint, sbyte* message) {

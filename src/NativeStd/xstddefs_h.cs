@@ -8,7 +8,7 @@ namespace NativeStd
         [SpecialName]
         public static unsafe void CopyValue(NativeAssignable* destination, NativeAssignable* source)
         {
-            NativeMethods.st(destination, source);
+            NativeMethods.CopyValue(destination, source);
         }
     }
 
@@ -17,7 +17,7 @@ namespace NativeStd
         [SpecialName]
         public static unsafe void MoveValue(NativeCopyTarget* destination, NativeCopyTarget* source)
         {
-            NativeMethods.oh(destination, source);
+            NativeMethods.MoveValue(destination, source);
         }
     }
 }

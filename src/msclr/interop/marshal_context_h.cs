@@ -60,7 +60,7 @@ namespace msclr.interop
         {
             if (this._ptr != null)
             {
-                NativeMethods.so((void*)this._ptr);
+                NativeMethods.FreeBuffer(this._ptr);
             }
         }
 
