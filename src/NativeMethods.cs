@@ -300,9 +300,7 @@ internal class NativeMethods {
 
     internal static void ThrowForResult(int result) {
         if (result != 0) {
-            int e = result;
-            e = e - -2147483647;
-            switch (e) {
+            switch (result - unchecked((int)0x80000001)) {
             case 0:
                 throw new Belravel.Live.Client.LiveUninitializedException(Belravel.Live.Client.LiveException.s_errorMsg);
             case 1:
