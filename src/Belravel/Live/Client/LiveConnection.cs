@@ -165,8 +165,6 @@ namespace Belravel.Live.Client {
 		/// Disconnect from the PS3.
 		/// </summary>
 		public virtual unsafe void Disconnect() {
-			LiveNode node = null;
-
 			// The guard makes repeated Disconnect calls do nothing. m_connection is still valid in
 			// the steps below and is zeroed only after being used as the map key.
 			if (IsConnected) {
@@ -180,10 +178,9 @@ namespace Belravel.Live.Client {
 				m_connection = 0;
 
 				// Notify all nodes we're outta here.
-				foreach (LiveNode item in m_nodeMap.Values) {
+				foreach (LiveNode node in m_nodeMap.Values) {
 					// Every cached node is cleaned up before the map is cleared. After that, a
 					// later lookup of any handle builds a fresh node object.
-					node = item;
 					node.Cleanup();
 				}
 				m_nodeMap.Clear();
@@ -204,7 +201,7 @@ namespace Belravel.Live.Client {
 				// Adds and removes lock on this instance so concurrent subscribers don't overwrite
 				// each other's combined delegate.
 				lock (this) {
-					m_disconnected                     = (EventHandler)Delegate.Combine(m_disconnected, value); 
+					m_disconnected = (EventHandler)Delegate.Combine(m_disconnected, value); 
 				} 
 			} 
 			remove { 
@@ -232,8 +229,7 @@ namespace Belravel.Live.Client {
 		/// </summary>
 		public virtual LiveConnectionInfo ConnectionInfo {
 			get {
-				LiveConnectionInfo result = m_connectionInfo;
-				return result;
+				return m_connectionInfo;
 			}
 		}
 
@@ -242,8 +238,7 @@ namespace Belravel.Live.Client {
 		/// </summary>
 		public virtual ILiveGroup RootGroup {
 			get {
-				ILiveGroup result = m_rootGroup;
-				return result;
+				return m_rootGroup;
 			}
 		}
 
@@ -264,8 +259,7 @@ namespace Belravel.Live.Client {
 		/// Get the default TCP connection port on which the LiveConnection Server is listening. This default applies to all PS3HOST's.
 		/// </summary>
 		public virtual int GetDefaultTcpPort() {
-			int result = TcpDefaultPort;
-			return result;
+			return TcpDefaultPort;
 		}
 		#endregion
 
@@ -315,9 +309,7 @@ namespace Belravel.Live.Client {
 		/// </summary>
 		private static unsafe void ConnectionCallback(uint connection, global::LiveConnectionInfo* info) {
 			EventHandler e;
-			LiveConnection obj = null;
-
-			e = null;
+			LiveConnection obj;
 
 			// look up our object in our static map.
 			if (!s_connectionMap.TryGetValue(connection, out obj)) {
