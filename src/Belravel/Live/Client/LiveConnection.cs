@@ -107,7 +107,7 @@ namespace Belravel.Live.Client {
 		protected virtual void Dispose(Boolean disposing) {
 			if (disposing) {
 				// Release managed and unmanaged objects
-				this.CleanupMC();
+				this.CleanupManaged();
 			} else {
 				// Release unmanaged objects
 				this.CleanupUnmanaged();
@@ -117,7 +117,7 @@ namespace Belravel.Live.Client {
 		/// <summary>
 		/// Release resources when the object is disposed explicitly.
 		/// </summary>
-		private void CleanupMC() {
+		private void CleanupManaged() {
 			// Call to dispose the unmanaged resources.
 			CleanupUnmanaged();
 		}
