@@ -88,20 +88,17 @@ namespace Belravel.Live.Client {
 		}
 
 		private unsafe uint EnumerateCallback(LiveClientEnumerateArgs* args) {
-			LiveNode node = null;
-			LiveConnection liveConnection = null;
-
 			// look up the node in the connection's node map.
-			liveConnection = (LiveConnection)m_connection;
+			LiveConnection liveConnection = (LiveConnection)m_connection;
 			// A size of 0 yields a group and any other size yields an item. A handle already in
 			// the map returns the existing object, so repeated enumerations of the same group give
 			// the same node instances.
-			node = liveConnection.LookupOrCreateNode((uint)(args->handle), (uint)(args->size));
+			LiveNode node = liveConnection.LookupOrCreateNode(args->handle, args->size);
 
 			// Add it to our list.
 			m_list.Add(node);
 
-			return  /* CONTINUE */  1;
+			return /* CONTINUE */ 1;
 		}
 	}
 } // namespace Belravel.Live.Client
