@@ -37,8 +37,7 @@ namespace Belravel.Live.Client
         [SpecialName]
         public virtual void raise_ChildCreated(object sender, LiveGroupEventArgs e)
         {
-            EventHandler<LiveGroupEventArgs> handler = null;
-            handler = this.m_childCreated;
+            EventHandler<LiveGroupEventArgs> handler = this.m_childCreated;
             if (handler != null)
             {
                 handler(sender, e);
@@ -67,8 +66,7 @@ namespace Belravel.Live.Client
         [SpecialName]
         public virtual void raise_ChildDestroyed(object sender, LiveGroupEventArgs e)
         {
-            EventHandler<LiveGroupEventArgs> handler = null;
-            handler = this.m_childDestroyed;
+            EventHandler<LiveGroupEventArgs> handler = this.m_childDestroyed;
             if (handler != null)
             {
                 handler(sender, e);
@@ -96,8 +94,7 @@ namespace Belravel.Live.Client
         : base(handle, owner, name)
         {
             this.m_watchDelegate = new LiveGroup.WatchDelegate(this.WatchCallback);
-            GCHandle watchDelegateHandle = GCHandle.Alloc(this.m_watchDelegate);
-            this.m_watchDelegateHandle = watchDelegateHandle;
+            this.m_watchDelegateHandle = GCHandle.Alloc(this.m_watchDelegate);
         }
 
         private unsafe void RunFinalizer()
@@ -119,27 +116,19 @@ namespace Belravel.Live.Client
 
         private unsafe void WatchCallback(LiveClientWatchGroupArgs* args)
         {
-            LiveNode liveNode;
-            LiveConnection liveConnection = null;
-            LiveGroupEventArgs liveGroupEventArgs, liveGroupEventArgs2;
-            LiveNode childNode = null;
-            liveGroupEventArgs2 = null;
-            liveNode = null;
-            liveGroupEventArgs = null;
-            liveConnection = (LiveConnection)this.Connection;
+            LiveNode childNode;
+            LiveConnection liveConnection = (LiveConnection)this.Connection;
             if (args->action == LiveAction.Create)
             {
-                childNode = liveConnection.LookupOrCreateNode((uint)args->childHandle, (uint)args->childType);
-                liveGroupEventArgs2 = new LiveGroupEventArgs(childNode);
-                this.raise_ChildCreated(this, liveGroupEventArgs2);
+                childNode = liveConnection.LookupOrCreateNode(args->childHandle, args->childType);
+                this.raise_ChildCreated(this, new LiveGroupEventArgs(childNode));
             }
             else
             {
-                liveNode = liveConnection.LookupOrCreateNode((uint)args->childHandle, (uint)args->childType);
-                liveGroupEventArgs = new LiveGroupEventArgs(liveNode);
-                this.raise_ChildDestroyed(this, liveGroupEventArgs);
-                liveConnection.RemoveNodeFromNodeMap(liveNode);
-                liveNode.Cleanup();
+                childNode = liveConnection.LookupOrCreateNode(args->childHandle, args->childType);
+                this.raise_ChildDestroyed(this, new LiveGroupEventArgs(childNode));
+                liveConnection.RemoveNodeFromNodeMap(childNode);
+                childNode.Cleanup();
             }
         }
 
