@@ -22,8 +22,7 @@ namespace Belravel.Live.Client
         {
             m_size = size;
             m_watchDelegate = new WatchDelegate(this.WatchCallback);
-            GCHandle h = GCHandle.Alloc(m_watchDelegate);
-            m_watchDelegateHandle = h;
+            m_watchDelegateHandle = GCHandle.Alloc(m_watchDelegate);
         }
 
         public virtual event LiveEventHandler ItemDirtied {
@@ -47,8 +46,7 @@ namespace Belravel.Live.Client
         [SpecialNameAttribute()]
         public virtual void raise_ItemDirtied(Object sender, LiveEventArgs e)
         {
-            LiveEventHandler handler = null;
-            handler = m_itemDirtied;
+            LiveEventHandler handler = m_itemDirtied;
             if (handler != null)
             {
                 handler(sender, e);
@@ -76,8 +74,7 @@ namespace Belravel.Live.Client
         [SpecialNameAttribute()]
         public virtual void raise_ItemDirtiedWithData(Object sender, LiveEventArgs e)
         {
-            LiveEventHandler handler = null;
-            handler = m_itemDirtiedWithData;
+            LiveEventHandler handler = m_itemDirtiedWithData;
             if (handler != null)
             {
                 handler(sender, e);
