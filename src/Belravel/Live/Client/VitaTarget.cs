@@ -13,18 +13,8 @@ namespace Belravel.Live.Client
         [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
         public override bool Equals(object rhs)
         {
-            VitaTarget vitaTarget;
-            vitaTarget = rhs as VitaTarget;
-            int num;
-            if (!object.ReferenceEquals(vitaTarget, null) && this.m_name == vitaTarget.m_name)
-            {
-                num = 1;
-            }
-            else
-            {
-                num = 0;
-            }
-            return num != 0;
+            VitaTarget vitaTarget = rhs as VitaTarget;
+            return !object.ReferenceEquals(vitaTarget, null) && this.m_name == vitaTarget.m_name;
         }
 
         public override int GetHashCode()
@@ -50,16 +40,7 @@ namespace Belravel.Live.Client
         [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
         public static bool operator !=(VitaTarget lhs, VitaTarget rhs)
         {
-            int num;
-            if (!(lhs == rhs))
-            {
-                num = 1;
-            }
-            else
-            {
-                num = 0;
-            }
-            return num != 0;
+            return !(lhs == rhs);
         }
 
         private string m_name;
