@@ -144,20 +144,13 @@ namespace Belravel.Live.Client.Typed
 
         public virtual void Serialize(object o, byte[] data, int offset)
         {
-            byte[] dataFromConvert = null;
-            byte[] ushortData = null;
-            byte[] intData = null;
-            byte[] uintData = null;
-            byte[] floatData = null;
-            byte[] longData = null;
             switch (Type.GetTypeCode(m_clrType)) {
             case TypeCode.Boolean: {
                 for (int i = 0; i < 4-1; i++)
                 {
                     data[offset + i] = 0;
                 }
-                bool flag = (bool)o;
-                if (flag)
+                if ((bool)o)
                     data[offset + 4 - 1] = 1;
                 else
                     data[offset + 4 - 1] = 0;
@@ -177,43 +170,35 @@ namespace Belravel.Live.Client.Typed
                 break;
             }
             case TypeCode.Int16: {
-                dataFromConvert = BitConverter.GetBytes((Int16)o);
-                dataFromConvert.CopyTo (data, offset);
+                BitConverter.GetBytes((Int16)o).CopyTo (data, offset);
                 break;
             }
             case TypeCode.UInt16: {
-                ushortData = BitConverter.GetBytes((UInt16)o);
-                ushortData.CopyTo (data, offset);
+                BitConverter.GetBytes((UInt16)o).CopyTo (data, offset);
                 break;
             }
             case TypeCode.Int32: {
-                intData = BitConverter.GetBytes((Int32)o);
-                intData.CopyTo (data, offset);
+                BitConverter.GetBytes((Int32)o).CopyTo (data, offset);
                 break;
             }
             case TypeCode.UInt32: {
-                uintData = BitConverter.GetBytes((UInt32)o);
-                uintData.CopyTo (data, offset);
+                BitConverter.GetBytes((UInt32)o).CopyTo (data, offset);
                 break;
             }
             case TypeCode.Int64: {
-                longData = BitConverter.GetBytes((Int64)o);
-                longData.CopyTo (data, offset);
+                BitConverter.GetBytes((Int64)o).CopyTo (data, offset);
                 break;
             }
             case TypeCode.UInt64: {
-                longData = BitConverter.GetBytes((UInt64)o);
-                longData.CopyTo (data, offset);
+                BitConverter.GetBytes((UInt64)o).CopyTo (data, offset);
                 break;
             }
             case TypeCode.Single: {
-                floatData = BitConverter.GetBytes((Single)o);
-                floatData.CopyTo (data, offset);
+                BitConverter.GetBytes((Single)o).CopyTo (data, offset);
                 break;
             }
             case TypeCode.Double: {
-                longData = BitConverter.GetBytes((Double)o);
-                longData.CopyTo (data, offset);
+                BitConverter.GetBytes((Double)o).CopyTo (data, offset);
                 break;
             }
             }
