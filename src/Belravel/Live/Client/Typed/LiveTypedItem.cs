@@ -104,7 +104,7 @@ namespace Belravel.Live.Client.Typed
 			// compositeType.Fields[i].
 			foreach (LiveTypeField field in compositeType.Fields)
 			{
-                fields.Add(new LiveTypedItemField(this, field));
+				fields.Add(new LiveTypedItemField(this, field));
 			}
 			m_fields = new LiveTypedItemFieldCollection (this, fields);
 		}
@@ -351,12 +351,11 @@ namespace Belravel.Live.Client.Typed
 			}
 
 			// Everything else is just a composite
-			LiveCompositeType compositeType = null;
+			LiveCompositeType compositeType;
 			// Lookup and insert happen under one lock, so two threads can't both create an entry
 			// and Add the same handle, which would throw on the duplicate key.
 			lock (s_compositeTypeCache)
 			{
-				compositeType = null;
 				s_compositeTypeCache.TryGetValue (handle, out compositeType);
 				if (compositeType == null)
 				{
@@ -379,11 +378,10 @@ namespace Belravel.Live.Client.Typed
 		/// <returns></returns>
 		private FieldInfo[] GetFieldInfoArray (LiveCompositeType compositeType, Type clrType)
 		{
-			FieldInfo[] fieldInfos = null;
 			LiveTypeField liveField = null;
 
 			int fieldCount = compositeType.Fields.Count;
-			fieldInfos = new System.Reflection.FieldInfo[fieldCount];
+			FieldInfo[] fieldInfos = new FieldInfo[fieldCount];
 
 			for (int i = 0; i < fieldCount; ++i)
 			{
