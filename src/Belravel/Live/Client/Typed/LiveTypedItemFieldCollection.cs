@@ -11,7 +11,7 @@ namespace Belravel.Live.Client.Typed
 		private Dictionary<string, ILiveTypedItemField> m_fieldsByName;
 		private ILiveTypedItem m_parentItem;
 
-		#region ILiveTypedItemFieldDictionary
+		#region ILiveTypedItemFieldCollection
 
 		/// <summary>
 		/// Finds a <code>LiveTypedItemField</code> by its name.
@@ -31,10 +31,11 @@ namespace Belravel.Live.Client.Typed
 		/// by simple calls to this this property like this:
 		/// <example>
 		/// <code>
-		/// LiveTypedItem playerStatusTypedItem = (LiveTypedItem)LiveViewer.Decorate(typeof(LiveTypedItem), liveItem);
-		/// LiveTypedItemField powerField = playerStatusTypedItem.Fields[ "m_power" ];
-		/// LiveTypedItemField energyField = playerStatusTypedItem.Fields[ "m_energy" ];
-		/// LiveTypedItemField fundsField = playerStatusTypedItem.Fields[ "m_funds" ];
+		/// ILiveTypedItem playerStatusTypedItem;
+		/// LiveClient.TryDecorate(liveItem, out playerStatusTypedItem);
+		/// ILiveTypedItemField powerField = playerStatusTypedItem.Fields[ "m_power" ];
+		/// ILiveTypedItemField energyField = playerStatusTypedItem.Fields[ "m_energy" ];
+		/// ILiveTypedItemField fundsField = playerStatusTypedItem.Fields[ "m_funds" ];
 		/// </code>
 		/// </example>
 		/// </summary>
@@ -49,8 +50,7 @@ namespace Belravel.Live.Client.Typed
 		{
 			get
 			{
-				ILiveTypedItemField res;
-				ILiveTypedItemField field = null;
+				ILiveTypedItemField field;
 				// Lookup is exact and case-sensitive; an unknown name throws, and the message
 				// names the parent item.
 				if (!m_fieldsByName.TryGetValue (fieldName, out field))
@@ -59,8 +59,7 @@ namespace Belravel.Live.Client.Typed
 						m_parentItem.Name,
 						fieldName));
 				}
-				res = field;
-				return res;
+				return field;
 			}
 		}
 
