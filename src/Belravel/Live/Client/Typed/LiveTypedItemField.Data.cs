@@ -14,7 +14,7 @@ namespace Belravel.Live.Client.Typed
 			byte[] data = new byte[Primitive.Size];
 			fixed (byte* p = data)
 			{
-				NativeMethods.ThrowForResult (NativeMethods.liveClientReceiveTypedItemField (m_parentItem.Handle, m_parentField.Handle, p));
+				NativeMethods.ThrowForResult (NativeMethods.liveClientReceiveTypedItemField (m_parentItem.Handle, m_typeField.Handle, p));
 			}
 			return Primitive.Deserialize (data, 0);
 		}
@@ -25,7 +25,7 @@ namespace Belravel.Live.Client.Typed
 			byte[] data = new byte[size * ArrayCount];
 			fixed (byte* p = data)
 			{
-				NativeMethods.ThrowForResult (NativeMethods.liveClientReceiveTypedItemArrayField (m_parentItem.Handle, m_parentField.Handle, 0, (uint)ArrayCount, p));
+				NativeMethods.ThrowForResult (NativeMethods.liveClientReceiveTypedItemArrayField (m_parentItem.Handle, m_typeField.Handle, 0, (uint)ArrayCount, p));
 			}
 
 			object[] values = new object[ArrayCount];
@@ -56,7 +56,7 @@ namespace Belravel.Live.Client.Typed
 			Primitive.Serialize (source, data, 0);
 			fixed (byte* p = data)
 			{
-				NativeMethods.ThrowForResult (NativeMethods.liveClientSendTypedItemField (m_parentItem.Handle, m_parentField.Handle, p, dirtyOnServer ? 1u : 0u));
+				NativeMethods.ThrowForResult (NativeMethods.liveClientSendTypedItemField (m_parentItem.Handle, m_typeField.Handle, p, dirtyOnServer ? 1u : 0u));
 			}
 		}
 
@@ -70,7 +70,7 @@ namespace Belravel.Live.Client.Typed
 			}
 			fixed (byte* p = data)
 			{
-				NativeMethods.ThrowForResult (NativeMethods.liveClientSendTypedItemArrayField (m_parentItem.Handle, m_parentField.Handle, 0, (uint)source.Length, p, dirtyOnServer ? 1u : 0u));
+				NativeMethods.ThrowForResult (NativeMethods.liveClientSendTypedItemArrayField (m_parentItem.Handle, m_typeField.Handle, 0, (uint)source.Length, p, dirtyOnServer ? 1u : 0u));
 			}
 		}
 

@@ -11,12 +11,12 @@ namespace Belravel.Live.Client.Typed
 	internal partial class LiveTypedItemField : ILiveTypedItemField
 	{
 		private LiveTypedItem m_parentItem;
-		private LiveTypeField m_parentField;
+		private LiveTypeField m_typeField;
 
-		public LiveTypedItemField (LiveTypedItem parentItem, LiveTypeField parentField)
+		public LiveTypedItemField (LiveTypedItem parentItem, LiveTypeField typeField)
 		{
 			m_parentItem = parentItem;
-			m_parentField = parentField;
+			m_typeField = typeField;
 		}
 
 		#region ILiveTypedItemField
@@ -25,7 +25,7 @@ namespace Belravel.Live.Client.Typed
 		{
 			get
 			{
-				return m_parentField.Primitive;
+				return m_typeField.Primitive;
 			}
 		}
 
@@ -33,7 +33,7 @@ namespace Belravel.Live.Client.Typed
 		{
 			get
 			{
-				return m_parentField.ArrayCount;
+				return m_typeField.ArrayCount;
 			}
 		}
 
@@ -41,7 +41,7 @@ namespace Belravel.Live.Client.Typed
 		{
 			get
 			{
-				return m_parentField.Name;
+				return m_typeField.Name;
 			}
 		}
 
@@ -50,7 +50,7 @@ namespace Belravel.Live.Client.Typed
 			get
 			{
 				// Valid indices run from 0 to ArrayCount - 1; with ArrayCount 4, index 4 throws.
-				if (i < 0 || i >= m_parentField.ArrayCount)
+				if (i < 0 || i >= m_typeField.ArrayCount)
 				{
 					throw new LiveTypedException ("Invalid field array index.");
 				}
@@ -62,7 +62,7 @@ namespace Belravel.Live.Client.Typed
 			where T : struct
 		{
 			// Equality is exact: a long T for an int field throws even though the value would fit.
-			if (typeof (T) != m_parentField.Primitive.GetClrType ())
+			if (typeof (T) != m_typeField.Primitive.GetClrType ())
 			{
 				throw new LiveTypedException ("Type of field does not match generic type.");
 			}
@@ -73,7 +73,7 @@ namespace Belravel.Live.Client.Typed
 		public virtual T[] ReceiveArrayAs<T> ()
 			where T : struct
 		{
-			if (typeof (T) != m_parentField.Primitive.GetClrType ())
+			if (typeof (T) != m_typeField.Primitive.GetClrType ())
 			{
 				throw new LiveTypedException ("Type of field does not match generic type.");
 			}
@@ -86,7 +86,7 @@ namespace Belravel.Live.Client.Typed
 		public virtual void Send<T> (T source, bool dirtyOnServer)
 			where T : struct
 		{
-			if (typeof (T) != m_parentField.Primitive.GetClrType ())
+			if (typeof (T) != m_typeField.Primitive.GetClrType ())
 			{
 				throw new LiveTypedException ("Type of field does not match generic type.");
 			}
@@ -96,7 +96,7 @@ namespace Belravel.Live.Client.Typed
 		public virtual void SendArray<T> (T[] source, bool dirtyOnServer)
 			where T : struct
 		{
-			if (typeof (T) != m_parentField.Primitive.GetClrType ())
+			if (typeof (T) != m_typeField.Primitive.GetClrType ())
 			{
 				throw new LiveTypedException ("Type of field does not match generic type.");
 			}
@@ -117,7 +117,7 @@ namespace Belravel.Live.Client.Typed
 		{
 			get
 			{
-				return m_parentField;
+				return m_typeField;
 			}
 		}
 
