@@ -29,7 +29,7 @@ namespace Belravel.Live.Client.Typed
             {
                 if (field.ArrayCount == 1)
                     return field.Primitive.GetClrType();
-                if ((object)field.Primitive == (object)LivePrimitiveTypes.s_Char)
+                if (field.Primitive == LivePrimitiveTypes.s_Char)
                     return typeof(String);
                 return field.Primitive.GetClrType().MakeArrayType();
             }

@@ -28,7 +28,7 @@ namespace Belravel.Live.Client.Typed
                     return pt.Deserialize(item.Receive(), 0);
                 if (m_field.ArrayCount == 1)
                     return Convert.ChangeType(m_field.Receive(), m_field.Primitive.GetClrType());
-                if ((object)m_field.Primitive == (object)LivePrimitiveTypes.s_Char)
+                if (m_field.Primitive == LivePrimitiveTypes.s_Char)
                     return m_field.ReceiveString();
 
                 Object[] objArray = m_field.ReceiveArray();
@@ -62,7 +62,7 @@ namespace Belravel.Live.Client.Typed
 
                     return;
                 }
-                if ((object)m_field.Primitive == (object)LivePrimitiveTypes.s_Char)
+                if (m_field.Primitive == LivePrimitiveTypes.s_Char)
                 {
                     m_field.SendString((String)value, true);
                     return;
@@ -100,7 +100,7 @@ namespace Belravel.Live.Client.Typed
 
             LivePrimitiveType pt = listItem.GetLiveType() as LivePrimitiveType;
 
-            PropertyDescriptor[] descriptors = null;
+            PropertyDescriptor[] descriptors;
             if (pt != null)
             {
                 descriptors = new PropertyDescriptor[1];
@@ -114,9 +114,7 @@ namespace Belravel.Live.Client.Typed
                 for (Int32 i = 0; i < descriptors.Length; ++i)
                     descriptors[i] = new PropertyDescriptor(listItem.Fields[i]);
             }
-            PropertyDescriptorCollection collection = new PropertyDescriptorCollection(descriptors, true);
-
-            return collection;
+            return new PropertyDescriptorCollection(descriptors, true);
         }
     }
 }
