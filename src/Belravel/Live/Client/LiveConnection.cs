@@ -251,8 +251,7 @@ namespace Belravel.Live.Client {
 				return;
 			}
 
-			int retVal = NativeMethods.liveClientUpdate(m_connection);
-			NativeMethods.ThrowForResult(retVal);
+			NativeMethods.ThrowForResult(NativeMethods.liveClientUpdate(m_connection));
 		}
 
 		/// <summary>
